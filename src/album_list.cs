@@ -526,6 +526,48 @@ public class album_list
 		}
 
 	/// <summary>
+	/// Puts the photos of every checked row on the download list. The links are read from the pages
+	/// the scan saved in the row's temp folder: each match's text from its last "http", cut before
+	/// the first quote or "?", without ".thumb".
+	/// </summary>
+	public void build_download_list(ListView list3, string download_path)
+		{
+		Regex photo_regex = new Regex(photo_link_exp);
+		foreach(ListViewItem row in parentlist1.Items)
+			{
+			if(!row.Checked)
+				continue;
+			string folder = html_path + "\\" + row.SubItems[6].Text;
+			for(int page = 1; File.Exists(folder + "\\" + page + ".htm"); page++)
+				{
+				foreach(Match match in photo_regex.Matches(File.ReadAllText(folder + "\\" + page + ".htm")))
+					{
+					string link = match.ToString();
+					link = link.Substring(link.LastIndexOf("http")).Split('"', '?')[0];
+					add_download_row(list3, row, link.Replace(".thumb", ""), download_path);
+					}
+				}
+			}
+		}
+
+	/// <summary>
+	/// Adds one photo of an album row to the download list: the album's directory, the file name
+	/// (the link's last part without ".html", with ".jpg" when it has no extension), the save folder
+	/// joined with the album's title path, an empty progress and the link.
+	/// </summary>
+	internal static void add_download_row(ListView list3, ListViewItem row, string link, string download_path)
+		{
+		string file_name = link.Substring(link.LastIndexOf("/") + 1).Replace(".html", "");
+		if(file_name.IndexOf(".") == -1)
+			file_name += ".jpg";
+		ListViewItem item = list3.Items.Add(row.Text);
+		item.SubItems.Add(file_name);
+		item.SubItems.Add(download_path + row.SubItems[1].Text);
+		item.SubItems.Add("");
+		item.SubItems.Add(link);
+		}
+
+	/// <summary>
 	/// Scans the sub-album in one row, fills in that row's columns and inserts its own sub-albums
 	/// below it.
 	/// </summary>

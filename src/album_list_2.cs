@@ -683,6 +683,56 @@ namespace Fotonetgrab
 		   }//-----
 		}//end of scan_list_index
 		//-------------
+		public void build_download_list(ListView list3, string download_path)
+		{
+		   // The photos of every checked row are read from the pages its scan saved in the row's
+		   // temp folder (column 6), and each link is made the one download_photo expects.
+		   Regex photo_link_expr = new Regex(photo_link_exp);
+		   foreach (ListViewItem row in parentlist1.Items)
+		   {
+		      if(!row.Checked)
+			     continue;
+		      string folder=html_path+"\\"+row.SubItems[6].Text;
+		      for(int page=1;System.IO.File.Exists(folder+"\\"+page+".htm");page++)
+		      {
+		         foreach (Match match1 in photo_link_expr.Matches(System.IO.File.ReadAllText(folder+"\\"+page+".htm")))
+			        album_list.add_download_row(list3,row,get_photo_link(match1.ToString(),row.SubItems[7].Text),download_path);
+		      }//-----
+		   }//-----
+		}//end of build_download_list
+		//-------------
+		private string get_photo_link(string match, string album_url)
+		{
+		   string link;
+		   if(type_of_album==5)
+		   {//XUITE: the album page (its cookie is taken first), ">", then the last quoted value
+		      string[] quoted=match.Split('\'');
+		      return album_url+">"+quoted[quoted.Length-2];
+		   }//-----
+		   if(match.IndexOf("http")!=-1)
+		      link=match.Substring(match.LastIndexOf("http")).Split('"')[0];
+		   else
+		   {// a relative src, else href, is made absolute against the album URL
+		      Match value=Regex.Match(match,"src=[\\x22\\x27]?([^\\x22\\x27\\s>]*)");
+		      if(!value.Success)
+		         value=Regex.Match(match,"href=[\\x22\\x27]?([^\\x22\\x27\\s>]*)");
+		      link=new Uri(new Uri(album_url),value.Groups[1].Value).ToString();
+		   }//-----
+		   if(type_of_album==1)//wretch
+		      link=link.Replace("/thumbs/t","/");
+		   else if(type_of_album==2)//pchome
+		      link=link.Remove(link.LastIndexOf(".")-1,1);
+		   else if(type_of_album==3)//yahoo
+		      link=link.Replace("photos_small","photos").Replace("pimg2","pimg*");
+		   else if(type_of_album==4)//優網
+		      link=link.Replace("/t_","/");
+		   else if(type_of_album==6)//pixnet
+		      link=link.Replace("thumb_","");
+		   else if(type_of_album==7)//twbbs
+		      link=link.Replace(".small","");
+		   return link;
+		}//end of get_photo_link
+		//-------------
 		private void scan_album(int position)
 		{
 			int max_page_num=1;
