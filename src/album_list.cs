@@ -516,7 +516,7 @@ public class album_list
 
 	public void scan_list_index()
 		{
-		for(int i = 0; i < parentlist1.Items.Count - 1; i++)
+		for(int i = 0; i < parentlist1.Items.Count; i++)
 			{
 			if(parentlist1.Items[i].Selected)
 				{

@@ -228,10 +228,10 @@ namespace Fotonetgrab
            else if(type_of_album==9 && parenturlbox1.Text.IndexOf("/v20/pretty")==-1)
            {//myemage
                // Everything after "myemage.com/" is taken as the account, and the box is rewritten
-               // to the search URL; no page is fetched in this branch, so the html box still holds
-               // the previous page.
+               // to the search URL, which is then fetched.
                account_con=parenturlbox1.Text.Substring(parenturlbox1.Text.IndexOf("myemage.com/")+12);
                parenturlbox1.Text="http://www.myemage.com/v20/pretty/Pretty_search.aspx?AlbumSearch="+account_con+"&SearchField=Personal&Personal&Album_Class=&personal="+account_con;
+               get_html_file(parenturlbox1.Text,random_no);
            }//-----
 		   else
 		   {//others
@@ -675,8 +675,7 @@ namespace Fotonetgrab
         //-------------
         public void scan_list_index()
 		{
-		   // The bound is Count-1, so a selected last row is never scanned here.
-		   for(int i=0;i<parentlist1.Items.Count-1;i++)
+		   for(int i=0;i<parentlist1.Items.Count;i++)
 		   {
 		      if(parentlist1.Items[i].Selected)
 			     scan_album(i);
