@@ -41,7 +41,7 @@ public class scan_tests
 		{
 		main_form form = window.open(site, url);
 		window.press(form, form.scan_button);
-		Assert.Equal(1, form.list1.Items.Count);
+		Assert.Single(form.list1.Items);
 		Assert.StartsWith(expected, window.row(form.list1, 0));
 		Assert.EndsWith("|checked", window.row(form.list1, 0));
 
