@@ -125,13 +125,13 @@ namespace Fotonetgrab
 							if( new_down_link.IndexOf("wretch") != -1 )
 							{	
 								request.CookieContainer = new CookieContainer();
-								request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,"http://www.wretch.cc/album"));
+								request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,".wretch.cc"));
 								request.Referer="http://www.wretch.cc/album/";
 							}
 							else if( new_down_link.IndexOf("pchome") != -1 )
 							{
 								request.CookieContainer = new CookieContainer();
-								request.CookieContainer.Add(new Cookie("ADcounter" ,"1" ,"/" ,"http://photo.pchome.com.tw"));
+								request.CookieContainer.Add(new Cookie("ADcounter" ,"1" ,"/" ,".pchome.com.tw"));
 								request.Referer="http://photo.pchome.com.tw" ;
 							}
 							else if(new_down_link.IndexOf("xuite") != -1)
@@ -639,7 +639,7 @@ namespace Fotonetgrab
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(download_link) ;
 			request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" ;
 			request.CookieContainer = new CookieContainer();
-			request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,"http://www.wretch.cc/album"));
+			request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,".wretch.cc"));
 			request.Referer="http://www.wretch.cc/album/";
 			try{
 				HttpWebResponse response = (HttpWebResponse) request.GetResponse() ;
