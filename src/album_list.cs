@@ -526,14 +526,31 @@ public class album_list
 		}
 
 	/// <summary>
-	/// Puts the photos of every checked row on the download list. The links are read from the pages
-	/// the scan saved in the row's temp folder: each match's text from its last "http", cut before
-	/// the first quote or "?", without ".thumb".
+	/// Puts the photos of every checked row on the download list. Each link is the match's text
+	/// from its last "http", cut before the first quote or "?", without ".thumb".
 	/// </summary>
 	public void build_download_list(ListView list3, string download_path)
 		{
+		add_download_rows(parentlist1, html_path, photo_link_exp, list3, download_path, get_photo_link);
+		}
+
+	private string get_photo_link(string match, string album_url)
+		{
+		string link = match.Substring(match.LastIndexOf("http")).Split('"', '?')[0];
+		return link.Replace(".thumb", "");
+		}
+
+	/// <summary>
+	/// Reads the pages that the scan of each checked row saved in its temp folder (column 6), and
+	/// adds a download row for every match of photo_link_exp, whose link photo_link makes from the
+	/// match and the row's URL: the album's directory, the file name (the link's last part without
+	/// ".html", with ".jpg" when it has no extension), the save folder joined with the album's
+	/// title path, an empty progress and the link.
+	/// </summary>
+	internal static void add_download_rows(ListView list1, string html_path, string photo_link_exp, ListView list3, string download_path, Func<string, string, string> photo_link)
+		{
 		Regex photo_regex = new Regex(photo_link_exp);
-		foreach(ListViewItem row in parentlist1.Items)
+		foreach(ListViewItem row in list1.Items)
 			{
 			if(!row.Checked)
 				continue;
@@ -542,29 +559,18 @@ public class album_list
 				{
 				foreach(Match match in photo_regex.Matches(File.ReadAllText(folder + "\\" + page + ".htm")))
 					{
-					string link = match.ToString();
-					link = link.Substring(link.LastIndexOf("http")).Split('"', '?')[0];
-					add_download_row(list3, row, link.Replace(".thumb", ""), download_path);
+					string link = photo_link(match.ToString(), row.SubItems[7].Text);
+					string file_name = link.Substring(link.LastIndexOf("/") + 1).Replace(".html", "");
+					if(file_name.IndexOf(".") == -1)
+						file_name += ".jpg";
+					ListViewItem item = list3.Items.Add(row.Text);
+					item.SubItems.Add(file_name);
+					item.SubItems.Add(download_path + row.SubItems[1].Text);
+					item.SubItems.Add("");
+					item.SubItems.Add(link);
 					}
 				}
 			}
-		}
-
-	/// <summary>
-	/// Adds one photo of an album row to the download list: the album's directory, the file name
-	/// (the link's last part without ".html", with ".jpg" when it has no extension), the save folder
-	/// joined with the album's title path, an empty progress and the link.
-	/// </summary>
-	internal static void add_download_row(ListView list3, ListViewItem row, string link, string download_path)
-		{
-		string file_name = link.Substring(link.LastIndexOf("/") + 1).Replace(".html", "");
-		if(file_name.IndexOf(".") == -1)
-			file_name += ".jpg";
-		ListViewItem item = list3.Items.Add(row.Text);
-		item.SubItems.Add(file_name);
-		item.SubItems.Add(download_path + row.SubItems[1].Text);
-		item.SubItems.Add("");
-		item.SubItems.Add(link);
 		}
 
 	/// <summary>

@@ -684,20 +684,8 @@ namespace Fotonetgrab
 		//-------------
 		public void build_download_list(ListView list3, string download_path)
 		{
-		   // The photos of every checked row are read from the pages its scan saved in the row's
-		   // temp folder (column 6), and each link is made the one download_photo expects.
-		   Regex photo_link_expr = new Regex(photo_link_exp);
-		   foreach (ListViewItem row in parentlist1.Items)
-		   {
-		      if(!row.Checked)
-			     continue;
-		      string folder=html_path+"\\"+row.SubItems[6].Text;
-		      for(int page=1;System.IO.File.Exists(folder+"\\"+page+".htm");page++)
-		      {
-		         foreach (Match match1 in photo_link_expr.Matches(System.IO.File.ReadAllText(folder+"\\"+page+".htm")))
-			        album_list.add_download_row(list3,row,get_photo_link(match1.ToString(),row.SubItems[7].Text),download_path);
-		      }//-----
-		   }//-----
+		   // The photos of every checked row, each link made the one download_photo expects.
+		   album_list.add_download_rows(parentlist1,html_path,photo_link_exp,list3,download_path,get_photo_link);
 		}//end of build_download_list
 		//-------------
 		private string get_photo_link(string match, string album_url)
