@@ -415,13 +415,13 @@ namespace Fotonetgrab
 
             if (url.IndexOf("dcview") != -1)
             {
-                // The dcview nickname sits between the first "=" and "&albumsn=". It is re-encoded
-                // as big5 percent-escapes with spaces restored, because the site reads the query
-                // as big5.
+                // The dcview nickname sits between the first "=" and the next "&" ("&albumsn=" or
+                // "&page="). It is re-encoded as big5 percent-escapes with spaces restored, because
+                // the site reads the query as big5.
                 url_utf8 = url.Substring(url.IndexOf("=") + 1);
 
-                if (url_utf8.IndexOf("&albumsn=") != -1)
-                    url_utf8 = url_utf8.Substring(0, url_utf8.IndexOf("&albumsn="));
+                if (url_utf8.IndexOf("&") != -1)
+                    url_utf8 = url_utf8.Substring(0, url_utf8.IndexOf("&"));
 
                 url_utf8 = url_utf8.Replace("%20", " ");
 

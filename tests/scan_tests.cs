@@ -67,6 +67,20 @@ public class scan_tests
 		Assert.StartsWith("/kate/blank|\\Kate\\no name0|1|0|No|1|", window.row(form.list1, 2));
 		}
 
+	// The second page of the account's album list is asked for with the nickname alone encoded.
+	[Fact]
+	public void dcview_account_scan_reads_both_pages_of_the_album_list()
+		{
+		main_form form = window.open("dcview", "http://www.dcview.com.tw/my/showalbum.asp?nickname=amy");
+		window.press(form, form.scan_button);
+
+		Assert.Equal(3, form.list1.Items.Count);
+		Assert.StartsWith("\\amy|\\Amy's albums|2|2|Yes|2|", window.row(form.list1, 0));
+		Assert.StartsWith("\\amy\\11|\\Amy's albums\\Harbour|1|0|No|1|", window.row(form.list1, 1));
+		Assert.StartsWith("\\amy\\12|\\Amy's albums\\Temple|1|0|No|1|", window.row(form.list1, 2));
+		Assert.EndsWith("|http://www.dcview.com.tw/my/showalbumpic.asp?nickname=amy&albumsn=12|--|checked", window.row(form.list1, 2));
+		}
+
 	// An account URL is turned into the site's search URL, which is fetched and read.
 	[Fact]
 	public void myemage_account_scan_reads_the_search_page()
