@@ -89,7 +89,7 @@ namespace Fotonetgrab
 						//http://upload.youthwant.com.tw/*.jpg
 
 						if(new_down_link.IndexOf("youthwant") != -1)
-							youthwant_download_engine(new_down_link,current_value) ;
+							youthwant_download_engine(new_down_link,current_value,false) ;
 
 						//判斷是否為Pbase高畫質圖片
 
@@ -358,10 +358,11 @@ namespace Fotonetgrab
 
 		/// <summary>
 		/// The '*' in the link is replaced by the keyword. On a WebException the keyword toggles
-		/// between "1" and "2" and the method calls itself again. It keeps doing this until a
-		/// request succeeds or a non-web exception ends it.
+		/// between "1" and "2", and the method calls itself once for the other host. When that
+		/// host fails too, the photo goes to the error list. The next photo starts from the host
+		/// that the keyword was toggled to last.
 		/// </summary>
-		private void youthwant_download_engine(string link,string keyword){
+		private void youthwant_download_engine(string link,string keyword,bool other_host){
 
 			string down_link = link.Replace("*" ,keyword) ;
 
@@ -397,14 +398,18 @@ namespace Fotonetgrab
 			}
 			catch (WebException)
 			{
-				//因為遇此類型url的關係，所以採不斷更改關鍵字的方式 找到connect失敗而Throw exception為止
-
 				if(current_value == "1")
 					current_value = "2" ;
 				else
 					current_value = "1" ;
 
-				youthwant_download_engine(link , current_value);
+				if(other_host)
+				{
+					error_report() ;
+					parentlist3.Items[0].Remove() ;
+				}
+				else
+					youthwant_download_engine(link , current_value, true);
 			} 
 			catch (Exception )
 			{
@@ -535,7 +540,16 @@ namespace Fotonetgrab
 			request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)";
 			request.ContentType = "Text/HTML";
 
-			HttpWebResponse response = (HttpWebResponse) request.GetResponse();
+			HttpWebResponse response ;
+			try{
+				response = (HttpWebResponse) request.GetResponse();
+			}
+			catch(WebException)
+			{
+				error_report() ;
+				parentlist3.Items[0].Remove() ;
+				return ;
+			}
 			StreamReader streamreader = new StreamReader(response.GetResponseStream(),System.Text.Encoding.GetEncoding("big5"));
 			temp = streamreader.ReadToEnd();
 			streamreader.Close() ;

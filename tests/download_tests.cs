@@ -54,7 +54,9 @@ public class download_tests
 		queue(form, "Spring", "1.jpg", "http://pic1.pic.wretch.cc/photos/lily/1/1.jpg");
 		queue(form, "Spring", "3.jpg", "http://pic1.pic.wretch.cc/photos/lily/1/3.jpg");
 		queue(form, "Flowers", "1001.jpg", "http://www.pbase.com/ann/image/1001");
+		queue(form, "Beach", "9.jpg", "http://pimg*.youthwant.com.tw/Photo_area/photos/777/9.jpg");
 		queue(form, "Beach", "1.jpg", "http://pimg*.youthwant.com.tw/Photo_area/photos/777/1.jpg");
+		queue(form, "Zoo", "z09.jpg", "http://images.fotop.net/albums/mark/zoo/z09.jpg");
 		queue(form, "Zoo", "z01.jpg", "http://images.fotop.net/albums/mark/zoo/z01.jpg");
 		window.press(form, form.startdownload);
 
@@ -67,7 +69,10 @@ public class download_tests
 		assert_saved(form, "Flowers/1001.jpg", "tests/sites/i.pbase.com/o4/ann/1001.jpg");
 		assert_saved(form, "Beach/1.jpg", "tests/sites/pimg2.youthwant.com.tw/Photo_area/photos/777/1.jpg");
 		assert_saved(form, "Zoo/z01.jpg", "tests/sites/www.fotop.net/albums/mark/zoo/z01.jpg");
-		Assert.Single(form.list4.Items);
+		// A youthwant photo on neither host, and a fotop photo whose image and page are both gone.
+		Assert.EndsWith("|---|http://pimg*.youthwant.com.tw/Photo_area/photos/777/9.jpg", window.row(form.list4, 1));
+		Assert.EndsWith("|---|http://images.fotop.net/albums/mark/zoo/z09.jpg", window.row(form.list4, 2));
+		Assert.Equal(3, form.list4.Items.Count);
 		Assert.Empty(form.list3.Items);
 		}
 
