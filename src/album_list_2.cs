@@ -759,6 +759,9 @@ namespace Fotonetgrab
 			//------------------------------
 			
 		   total_photo_num=get_no_of_photo();
+		   get_album_name();
+		   if(total_album_num>0)
+		      get_album_directory();
            int page_no2;
            if (max_page_num > 1)
            {
@@ -779,6 +782,9 @@ namespace Fotonetgrab
                      get_html_file(parentlist1.Items[position].SubItems[7].Text + "&RequestPage=" + page_no2, random_no);
 			     //----
 			     total_photo_num=total_photo_num+get_no_of_photo();
+			     get_album_name();
+			     if(total_album_num>0)
+			        get_album_directory();
                  //--------
             }//end of for get_more
            }//end of if

@@ -81,6 +81,20 @@ public class scan_tests
 		Assert.EndsWith("|http://www.dcview.com.tw/my/showalbumpic.asp?nickname=amy&albumsn=12|--|checked", window.row(form.list1, 2));
 		}
 
+	// A sub-album that holds a sub-album of its own gets a row for it, which is scanned in turn.
+	[Fact]
+	public void youthwant_scan_lists_the_sub_album_of_a_sub_album()
+		{
+		main_form form = window.open("youthwant", "http://photo.youthwant.com.tw/album_list.php?bk=800");
+		window.press(form, form.scan_button);
+
+		Assert.Equal(3, form.list1.Items.Count);
+		Assert.StartsWith("\\800|\\Tom|1|1|Yes|1|", window.row(form.list1, 0));
+		Assert.StartsWith("\\800\\801|\\Tom\\Sunset|2|1|No|1|", window.row(form.list1, 1));
+		Assert.StartsWith("\\800\\801\\802|\\Tom\\Sunset\\Waves|1|0|No|1|", window.row(form.list1, 2));
+		Assert.EndsWith("|http://photo.youthwant.com.tw/album_list.php?bk=802&p=all|--|checked", window.row(form.list1, 2));
+		}
+
 	// An account URL is turned into the site's search URL, which is fetched and read.
 	[Fact]
 	public void myemage_account_scan_reads_the_search_page()
