@@ -690,14 +690,15 @@ public class album_list
 		replace_string = replace_string.Replace("&amp;", "&");
 
 		string item;
-		// Matches references of any length, unlike the five-digit decode in get_album_name.
+		// Matches references of any length, unlike the five-digit decode in get_album_name. Each
+		// character is then made safe in the same way.
 		Regex code_regex = new Regex("\\&\\#\\d*\\;");
 		MatchCollection collection2 = code_regex.Matches(replace_string);
 		foreach (Match match2 in collection2)
 			{
 			item = match2.ToString();
 			UInt32 code = Convert.ToUInt32(item.Substring(2,item.IndexOf(";") - 2));
-			replace_string = replace_string.Replace(item, "" + (char)code);
+			replace_string = replace_string.Replace(item, correct_special_char(code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32((int)code) : "" + (char)code, type));
 			}
 
 		return replace_string;

@@ -846,10 +846,10 @@ namespace Fotonetgrab
 			foreach (Match match in illegal_matches)
 			{
 				special_char=match.ToString();
-				// Numeric entities of any length are turned into one char; a value beyond uint
-				// range makes Convert throw.
+				// Numeric entities of any length are turned into their character, which is then made
+				// safe in the same way; a value beyond uint range makes Convert throw.
 				ascii=Convert.ToUInt32(special_char.Substring(2,special_char.IndexOf(";")-2));
-				replace_string=replace_string.Replace(special_char,""+(char)ascii);
+				replace_string=replace_string.Replace(special_char,correct_special_char(ascii>0xFFFF && ascii<=0x10FFFF ? char.ConvertFromUtf32((int)ascii) : ""+(char)ascii,is_a_link));
 			}//--
 			//-------------
             return replace_string;
