@@ -120,32 +120,32 @@ namespace Fotonetgrab
 								parentlogtext.Text = parentlogtext.Text  +  "trying " + new_down_link + "\n" ;
 							}
 
-							HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new_down_link) ;
-							request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" ;
-							if( new_down_link.IndexOf("wretch") != -1 )
-							{	
-								request.CookieContainer = new CookieContainer();
-								request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,".wretch.cc"));
-								request.Referer="http://www.wretch.cc/album/";
-							}
-							else if( new_down_link.IndexOf("pchome") != -1 )
-							{
-								request.CookieContainer = new CookieContainer();
-								request.CookieContainer.Add(new Cookie("ADcounter" ,"1" ,"/" ,".pchome.com.tw"));
-								request.Referer="http://photo.pchome.com.tw" ;
-							}
-							else if(new_down_link.IndexOf("xuite") != -1)
-							{
-								request.Headers.Add("Cookie: show_mode=1024; " + get_cookie(xuite_initial_link) );
-								request.Referer="http://photo.xuite.net";
-							}
-							else if(new_down_link.IndexOf("twbbs") != -1)
-							{
-								request.Headers.Add("Cookie: " + get_cookie("http://pic.twbbs.org/index.php"));
-								request.Referer=new_down_link;
-							}
-
 							try{
+								HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new_down_link) ;
+								request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" ;
+								if( new_down_link.IndexOf("wretch") != -1 )
+								{	
+									request.CookieContainer = new CookieContainer();
+									request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,".wretch.cc"));
+									request.Referer="http://www.wretch.cc/album/";
+								}
+								else if( new_down_link.IndexOf("pchome") != -1 )
+								{
+									request.CookieContainer = new CookieContainer();
+									request.CookieContainer.Add(new Cookie("ADcounter" ,"1" ,"/" ,".pchome.com.tw"));
+									request.Referer="http://photo.pchome.com.tw" ;
+								}
+								else if(new_down_link.IndexOf("xuite") != -1)
+								{
+									request.Headers.Add("Cookie: show_mode=1024; " + get_cookie(xuite_initial_link) );
+									request.Referer="http://photo.xuite.net";
+								}
+								else if(new_down_link.IndexOf("twbbs") != -1)
+								{
+									request.Headers.Add("Cookie: " + get_cookie("http://pic.twbbs.org/index.php"));
+									request.Referer=new_down_link;
+								}
+
 								HttpWebResponse response = (HttpWebResponse)request.GetResponse() ;
 								Stream stream = response.GetResponseStream();
 								s = response.Headers["Content-Length"] ;
@@ -166,13 +166,13 @@ namespace Fotonetgrab
 								// Content-Length 5000 allows up to 5003 bytes.
 								byte[] buffer = read_response(stream, (long)length + 3, s);
 								int offset = buffer.Length;
+								stream.Close();
 
 								FileStream WriteStream;
 								// FileMode.Create truncates any file that appears at this path
 								// before the write.
 								WriteStream = new FileStream(photo_path, FileMode.Create, FileAccess.ReadWrite);
 								WriteStream.Write(buffer, 0, offset);
-								stream.Close();
 								WriteStream.Close();
 								parentlist3.Items[0].Remove();
 
@@ -206,8 +206,9 @@ namespace Fotonetgrab
 							}
 							catch(Exception)
 							{
-								// Any failure other than a WebException stops the whole queue. The
-								// current item stays at the head of the list.
+								// Any failure other than a WebException stops the whole queue, and
+								// Start is enabled again. The current item stays at the head of the list.
+								parentstartdownload.Enabled = true ;
 								break ;
 							}
 						}
@@ -380,13 +381,16 @@ namespace Fotonetgrab
 				//開始讀取網頁內容，並計算百分比
 				int length = Convert.ToInt32(s);
 
+				if(length == 0)
+					length = 10000000 ;
+
 				byte[] buffer = read_response(stream, (long)length + 3, s);
 				int offset = buffer.Length;
+				stream.Close();
 
 				FileStream WriteStream;
 				WriteStream = new FileStream(photo_path, FileMode.Create, FileAccess.ReadWrite);
 				WriteStream.Write(buffer, 0, offset);
-				stream.Close();
 				WriteStream.Close();
 
 				parentlist3.Items[0].Remove();
@@ -413,7 +417,8 @@ namespace Fotonetgrab
 			} 
 			catch (Exception )
 			{
-
+				error_report() ;
+				parentlist3.Items[0].Remove() ;
 			} 
 
 		}//end method youthwant
@@ -485,11 +490,11 @@ namespace Fotonetgrab
 
 				byte[] buffer = read_response(stream, (long)length + 3, s);
 				int offset = buffer.Length;
+				stream.Close();
 
 				FileStream WriteStream;
 				WriteStream = new FileStream(photo_path, FileMode.Create, FileAccess.ReadWrite);
 				WriteStream.Write(buffer, 0, offset);
-				stream.Close();
 				WriteStream.Close();
 
 				parentlist3.Items[0].Remove();
@@ -507,7 +512,8 @@ namespace Fotonetgrab
 			}
 			catch(Exception)
 			{
-				
+				error_report() ;
+				parentlist3.Items[0].Remove() ;
 			}
 
 		}
@@ -577,9 +583,9 @@ namespace Fotonetgrab
 					temp1 = temp1.Substring(temp1.IndexOf("http") , temp1.IndexOf("\" >") - temp1.IndexOf("http"));
 
 				type = temp1.Substring( temp1.LastIndexOf(".") + 1);
-				// The saved file takes the extension of the matched image. This assumes photo_path
-				// contains ".jpg".
-				photo_path = photo_path.Substring(0 ,photo_path.IndexOf(".jpg"));
+				// The saved file takes the extension of the matched image in place of its own, so
+				// a later match replaces the extension an earlier one set.
+				photo_path = photo_path.Substring(0 ,photo_path.LastIndexOf("."));
 				photo_path = photo_path + "." + type ;
 
 
@@ -605,9 +611,9 @@ namespace Fotonetgrab
 			}
 
 			parentlogtext.Text = parentlogtext.Text + "Getting " + temp1 + "\n";
-			HttpWebRequest request1 = (HttpWebRequest)WebRequest.Create(temp1) ;
-			request1.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" ;
 			try{
+				HttpWebRequest request1 = (HttpWebRequest)WebRequest.Create(temp1) ;
+				request1.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" ;
 
 				HttpWebResponse response1 = (HttpWebResponse) request1.GetResponse();
 				Stream stream = response1.GetResponseStream() ;
@@ -619,13 +625,16 @@ namespace Fotonetgrab
 				//開始讀取網頁內容，並計算百分比
 				int length = Convert.ToInt32(s);
 
+				if(length == 0)
+					length = 10000000 ;
+
 				byte[] buffer = read_response(stream, (long)length + 3, s);
 				int offset = buffer.Length;
+				stream.Close();
 
 				FileStream WriteStream;
 				WriteStream = new FileStream(photo_path, FileMode.Create, FileAccess.ReadWrite);
 				WriteStream.Write(buffer, 0, offset);
-				stream.Close();
 				WriteStream.Close();
 
 				parentlist3.Items[0].Remove();
@@ -643,19 +652,20 @@ namespace Fotonetgrab
 			}
 			catch(Exception)
 			{
-
+				error_report() ;
+				parentlist3.Items[0].Remove() ;
 			}
 
 		}
 
 		private void wretch_original_photo(string download_link, string photo_path)
 		{
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(download_link) ;
-			request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" ;
-			request.CookieContainer = new CookieContainer();
-			request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,".wretch.cc"));
-			request.Referer="http://www.wretch.cc/album/";
 			try{
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(download_link) ;
+				request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" ;
+				request.CookieContainer = new CookieContainer();
+				request.CookieContainer.Add(new Cookie("PHPSESSID" ,get_cookie("http://www.wretch.cc/album") ,"/" ,".wretch.cc"));
+				request.Referer="http://www.wretch.cc/album/";
 				HttpWebResponse response = (HttpWebResponse) request.GetResponse() ;
 				Stream stream = response.GetResponseStream() ;
 				string s = response.Headers["Content-Length"] ;
@@ -670,11 +680,11 @@ namespace Fotonetgrab
 
 				byte[] buffer = read_response(stream, (long)length + 3, s);
 				int offset = buffer.Length;
+				stream.Close();
 
 				FileStream WriteStream;
 				WriteStream = new FileStream(photo_path, FileMode.Create, FileAccess.ReadWrite);
 				WriteStream.Write(buffer, 0, offset);
-				stream.Close();
 				WriteStream.Close();
 				parentlist3.Items[0].Remove();
 
@@ -690,7 +700,8 @@ namespace Fotonetgrab
 			}
 			catch(Exception)
 			{
-				
+				error_report() ;
+				parentlist3.Items[0].Remove() ;
 			}		
 							
 		}
