@@ -505,11 +505,6 @@ namespace Fotonetgrab
 				Thread.Sleep(wait_time);
 
 			}
-			catch(WebException)
-			{
-				error_report() ;
-				parentlist3.Items[0].Remove() ;
-			}
 			catch(Exception)
 			{
 				error_report() ;
@@ -645,11 +640,6 @@ namespace Fotonetgrab
 				Thread.Sleep(wait_time);
 
 			}
-			catch(WebException)
-			{
-				error_report() ;
-				parentlist3.Items[0].Remove() ;
-			}
 			catch(Exception)
 			{
 				error_report() ;
@@ -692,11 +682,6 @@ namespace Fotonetgrab
 				int wait_time = RandomNumber() ;
 				parentpanel3.Text = "Download Wait : " + wait_time ;
 				Thread.Sleep(wait_time);		
-			}
-			catch(WebException)
-			{
-				error_report();
-				parentlist3.Items[0].Remove();
 			}
 			catch(Exception)
 			{
