@@ -34,7 +34,7 @@ public class album_list
 	private string[] album_directory = new string[1000];
 	private string[] album_name = new string[1000];
 	private int html_counter = 1;
-	private ListViewItem demo1 = new ListViewItem();
+	private ListViewItem album_row = new ListViewItem();
 
 	private int total_album_num;
 	private int total_directory_num;
@@ -237,26 +237,26 @@ public class album_list
 		int album_size = 0;
 
 		// Slashes are kept (type true) so the value stays a path.
-		demo1 = parentlist1.Items.Add(correct_special_char(album_directory,true));
-		demo1.SubItems.Add(title);
+		album_row = parentlist1.Items.Add(correct_special_char(album_directory,true));
+		album_row.SubItems.Add(title);
 
 		// Size counts sub-albums and photos together. For example, 2 sub-albums and 30 photos give
 		// 32.
 		album_size = total_album_num + total_photo_num;
-		demo1.SubItems.Add(album_size + "");
+		album_row.SubItems.Add(album_size + "");
 
-		demo1.SubItems.Add(total_album_num + "");
+		album_row.SubItems.Add(total_album_num + "");
 		if(total_photo_num == 0)
-			demo1.SubItems.Add("Yes");
+			album_row.SubItems.Add("Yes");
 		else
-			demo1.SubItems.Add("No");
+			album_row.SubItems.Add("No");
 
-		demo1.SubItems.Add(total_page + "");
-		demo1.SubItems.Add(folder_num + "");
+		album_row.SubItems.Add(total_page + "");
+		album_row.SubItems.Add(folder_num + "");
 		if(total_photo_num != 0 && autoselect)
-			demo1.Checked = true;
-		demo1.SubItems.Add(parenturlbox1.Text);
-		demo1.SubItems.Add("--");
+			album_row.Checked = true;
+		album_row.SubItems.Add(parenturlbox1.Text);
+		album_row.SubItems.Add("--");
 
 		no_of_scanned++;
 		parentlabel.Text = no_of_scanned + "";
@@ -455,28 +455,28 @@ public class album_list
 		for(int i = 0; i < total_album_num; i++)
 			{
 			item = album_directory[i];
-			demo1 = parentlist1.Items.Insert(parent_index+i+1,item);
-			demo1.SubItems.Add(parent_album_name + "\\" + album_name[i]);
+			album_row = parentlist1.Items.Insert(parent_index+i+1,item);
+			album_row.SubItems.Add(parent_album_name + "\\" + album_name[i]);
 			// Columns 2 to 6 stay empty. An empty column 6 marks the row as not yet scanned for
 			// rechecklist.
-			demo1.SubItems.Add("");
-			demo1.SubItems.Add("");
-			demo1.SubItems.Add("");
-			demo1.SubItems.Add("");
-			demo1.SubItems.Add("");
+			album_row.SubItems.Add("");
+			album_row.SubItems.Add("");
+			album_row.SubItems.Add("");
+			album_row.SubItems.Add("");
+			album_row.SubItems.Add("");
 			if(type_of_album == 1)
-				demo1.SubItems.Add("http://www.fotop.net" + album_directory[i]);
+				album_row.SubItems.Add("http://www.fotop.net" + album_directory[i]);
 			else if(type_of_album == 2)
-				demo1.SubItems.Add("http://www.pbase.com" + album_directory[i]);
+				album_row.SubItems.Add("http://www.pbase.com" + album_directory[i]);
 			else if(type_of_album == 3)
-				demo1.SubItems.Add("http://www.avbuzz.com" + album_directory[i]);
+				album_row.SubItems.Add("http://www.avbuzz.com" + album_directory[i]);
 			else if(type_of_album == 4)
-				demo1.SubItems.Add("http://ec-photo.com" + album_directory[i]);
+				album_row.SubItems.Add("http://ec-photo.com" + album_directory[i]);
 			else if(type_of_album == 5)
-				demo1.SubItems.Add("http://www.patpatgallery.com" + album_directory[i]);
+				album_row.SubItems.Add("http://www.patpatgallery.com" + album_directory[i]);
 			else if(type_of_album == 6)
-				demo1.SubItems.Add("http://www.fotogb.com" + album_directory[i]);
-			demo1.SubItems.Add("--");
+				album_row.SubItems.Add("http://www.fotogb.com" + album_directory[i]);
+			album_row.SubItems.Add("--");
 			}
 		}
 

@@ -48,7 +48,7 @@ namespace Fotonetgrab
 		//–---------------------------
 		private bool autoselect=false;
 		//–---------------------------
-		ListViewItem demo1 = new ListViewItem();
+		ListViewItem album_row = new ListViewItem();
         //-------------------------------------------------------------
         public album_list_2(TextBox url_text1, ListView list1, RichTextBox box1, RichTextBox box2, RichTextBox box3, string path, StatusBarPanel panel, Label labela, int album_type, Label labelb, bool auto)
 		{
@@ -334,26 +334,26 @@ namespace Fotonetgrab
            }//end of if max_page>1
 		   //--------
 		   int total_rec=0;
-		   demo1=parentlist1.Items.Add("\\"+correct_special_char(path_exp,true));//album dir		     
+		   album_row=parentlist1.Items.Add("\\"+correct_special_char(path_exp,true));//album dir		     
 
-		   demo1.SubItems.Add("\\"+correct_special_char(album_title,false));//album name
+		   album_row.SubItems.Add("\\"+correct_special_char(album_title,false));//album name
 		   total_rec=total_album_num+total_photo_num;
-		   demo1.SubItems.Add(total_rec+"");//total album & photo	     		   
-		   demo1.SubItems.Add(total_album_num+"");//number of sub-album
+		   album_row.SubItems.Add(total_rec+"");//total album & photo	     		   
+		   album_row.SubItems.Add(total_album_num+"");//number of sub-album
 		   // "Yes" means no photos were counted directly, so the row holds only sub-albums.
 		   if(total_photo_num==0)
-		      demo1.SubItems.Add("Yes");//has sub-album or photo
+		      album_row.SubItems.Add("Yes");//has sub-album or photo
 		   else
-		      demo1.SubItems.Add("No");//has sub-album or photo
-		   demo1.SubItems.Add(page_no+"");//max page number		   
-		   demo1.SubItems.Add(random_no+"");//folder name
-		   demo1.SubItems.Add(parenturlbox1.Text);//url of the album
-           demo1.SubItems.Add("--");//scan time
+		      album_row.SubItems.Add("No");//has sub-album or photo
+		   album_row.SubItems.Add(page_no+"");//max page number		   
+		   album_row.SubItems.Add(random_no+"");//folder name
+		   album_row.SubItems.Add(parenturlbox1.Text);//url of the album
+           album_row.SubItems.Add("--");//scan time
            // Only albums that hold photos are pre-checked, and only when auto-select is on.
            if(total_photo_num!=0 && autoselect)
-		      demo1.Checked=true;
+		      album_row.Checked=true;
 		   else
-		      demo1.Checked=false;
+		      album_row.Checked=false;
 		   no_of_scanned++;
 		   parentlabel.Text=no_of_scanned+"";
 
@@ -601,41 +601,41 @@ namespace Fotonetgrab
             // For these site types the directory already holds the whole path, so it is not placed
             // under the parent's directory.
             if (type_of_album == 4 || type_of_album == 7 || type_of_album == 8)					
-                demo1=parentlist1.Items.Add("\\"+correct_special_char(temp,true));//full dir
+                album_row=parentlist1.Items.Add("\\"+correct_special_char(temp,true));//full dir
             else
-                demo1 = parentlist1.Items.Add(parent_album_dir + "\\" + correct_special_char(temp, true));//full dir	
-			demo1.SubItems.Add(parent_album_name+"\\"+album_name[i].Trim());//full album name
+                album_row = parentlist1.Items.Add(parent_album_dir + "\\" + correct_special_char(temp, true));//full dir	
+			album_row.SubItems.Add(parent_album_name+"\\"+album_name[i].Trim());//full album name
             //----
-            demo1.SubItems.Add("");//total
-            demo1.SubItems.Add("");//total album
-            demo1.SubItems.Add("");//total photo
-            demo1.SubItems.Add("");//max page number
-            demo1.SubItems.Add("");//random number
+            album_row.SubItems.Add("");//total
+            album_row.SubItems.Add("");//total album
+            album_row.SubItems.Add("");//total photo
+            album_row.SubItems.Add("");//max page number
+            album_row.SubItems.Add("");//random number
             //----
             if(type_of_album==1)//wretch
-		       demo1.SubItems.Add("http://www.wretch.cc/album/album.php?id="+account_name+"&book="+album_directory[i]);//url		   
+		       album_row.SubItems.Add("http://www.wretch.cc/album/album.php?id="+account_name+"&book="+album_directory[i]);//url		   
             else if(type_of_album==2)//pchome
-               demo1.SubItems.Add(parenturlbox1.Text+"/"+album_directory[i]);//-
+               album_row.SubItems.Add(parenturlbox1.Text+"/"+album_directory[i]);//-
             else if(type_of_album==3)//yahoo
-               demo1.SubItems.Add("http://photo.youthwant.com.tw/album_list.php?bk="+album_directory[i]+"&p=all");//-
+               album_row.SubItems.Add("http://photo.youthwant.com.tw/album_list.php?bk="+album_directory[i]+"&p=all");//-
             else if(type_of_album==4)//優網
-               demo1.SubItems.Add("http://album.blog.webs-tv.net/"+album_directory[i]);//-
+               album_row.SubItems.Add("http://album.blog.webs-tv.net/"+album_directory[i]);//-
             else if(type_of_album==5)//XUITE
-               demo1.SubItems.Add("http://photo.xuite.net/"+parent_album_dir.Substring(1)+"/"+album_directory[i]);//-
+               album_row.SubItems.Add("http://photo.xuite.net/"+parent_album_dir.Substring(1)+"/"+album_directory[i]);//-
             else if(type_of_album==6)//pixnet
-               demo1.SubItems.Add("http://www.pixnet.net/thumbnails.php?album="+album_directory[i]);//-
+               album_row.SubItems.Add("http://www.pixnet.net/thumbnails.php?album="+album_directory[i]);//-
             else if(type_of_album==7)//twbbs
-               demo1.SubItems.Add("http://pic.twbbs.org/"+album_directory[i]);//-
+               album_row.SubItems.Add("http://pic.twbbs.org/"+album_directory[i]);//-
             else if(type_of_album==8)//310mb
-               demo1.SubItems.Add("http://www.310mb.com/"+album_directory[i]);//-
+               album_row.SubItems.Add("http://www.310mb.com/"+album_directory[i]);//-
             else if(type_of_album==9)//myemage
-               demo1.SubItems.Add("http://www.myemage.com/v20/pretty/Album.aspx?AlbumID="+album_directory[i]);//-
+               album_row.SubItems.Add("http://www.myemage.com/v20/pretty/Album.aspx?AlbumID="+album_directory[i]);//-
             else if(type_of_album==10)//kgbbs
-               demo1.SubItems.Add("http://album.kgbbs.net/album.php?userid="+account_name+"&folder="+album_directory[i]);//-
+               album_row.SubItems.Add("http://album.kgbbs.net/album.php?userid="+account_name+"&folder="+album_directory[i]);//-
             else if(type_of_album==11)//dcview
-               demo1.SubItems.Add("http://www.dcview.com.tw/my/showalbumpic.asp?nickname="+account_name+"&albumsn="+album_directory[i]);
+               album_row.SubItems.Add("http://www.dcview.com.tw/my/showalbumpic.asp?nickname="+account_name+"&albumsn="+album_directory[i]);
 
-            demo1.SubItems.Add("--");//scan time				            
+            album_row.SubItems.Add("--");//scan time				            
 		  }//end of for
 		}//end of build_list--------------------------
         //--------------------------
