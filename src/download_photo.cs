@@ -24,7 +24,7 @@ namespace Fotonetgrab
 		private Label parentlabel7 ;
 		private RichTextBox parentlogtext ;
 		private ListView parentlist4 ;
-		private MenuItem parentitem;
+		private MenuItem parentwretch_original_item;
 
 		private ListViewItem err_item = new ListViewItem ();
 
@@ -39,7 +39,7 @@ namespace Fotonetgrab
 
 		//constructor
 
-		public download_photo (ListView list3 ,StatusBarPanel panel3 ,Button startdownload ,Button stopresume ,Label label7  ,RichTextBox logtext,ListView list4,MenuItem item18){
+		public download_photo (ListView list3 ,StatusBarPanel panel3 ,Button startdownload ,Button stopresume ,Label label7  ,RichTextBox logtext,ListView list4,MenuItem wretch_original_item){
 			parentlist3 = list3 ;
 			parentpanel3 = panel3 ;
 			parentstartdownload = startdownload ;
@@ -47,7 +47,7 @@ namespace Fotonetgrab
 			parentlabel7 = label7 ;
 			parentlogtext = logtext ;
 			parentlist4 = list4;
-			parentitem = item18;
+			parentwretch_original_item = wretch_original_item;
 		}
 
 
@@ -106,7 +106,7 @@ namespace Fotonetgrab
 								xuite_initial_link = new_down_link.Substring(0 ,new_down_link.IndexOf(">"));
 								new_down_link = new_down_link.Substring(new_down_link.IndexOf(">")+1) ;
 							}
-							else if(new_down_link.IndexOf("wretch") != -1 && parentitem.Checked)
+							else if(new_down_link.IndexOf("wretch") != -1 && parentwretch_original_item.Checked)
 							{
 								// The unmodified link is kept so wretch_original_photo can retry
 								// it if the original-size variant fails.
@@ -188,7 +188,7 @@ namespace Fotonetgrab
 									parentlogtext.Text += "Error occur, enter special mode...\n";
 									multimedia_download_engine(new_down_link);
 								}
-								else if(!parentitem.Checked && new_down_link.IndexOf("wretch") != -1)
+								else if(!parentwretch_original_item.Checked && new_down_link.IndexOf("wretch") != -1)
 								{
 									error_report() ;
 									parentlist3.Items[0].Remove();

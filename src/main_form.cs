@@ -12,7 +12,7 @@ namespace Fotonetgrab
 public class main_form : Form
 	{
 	//選單
-	internal MenuItem item18 = new MenuItem("Wretch original photo");
+	internal MenuItem wretch_original_item = new MenuItem("Wretch original photo");
 	//網站、網址與選項
 	internal ComboBox site_list = new ComboBox();
 	internal TextBox url_text1 = new TextBox();
@@ -58,8 +58,8 @@ public class main_form : Form
 		Size = new Size(960, 680);
 
 		MenuItem option_menu = new MenuItem("Option");
-		option_menu.MenuItems.Add(item18);
-		item18.Click += delegate { item18.Checked = !item18.Checked; };
+		option_menu.MenuItems.Add(wretch_original_item);
+		wretch_original_item.Click += delegate { wretch_original_item.Checked = !wretch_original_item.Checked; };
 		Menu = new MainMenu(new MenuItem[] { option_menu });
 
 		site_list.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -126,7 +126,7 @@ public class main_form : Form
 		Controls.Add(top_panel);
 		Controls.Add(status_bar);
 
-		downloader = new download_photo(list3, panel3, startdownload, stopresume, label7, logtext, list4, item18);
+		downloader = new download_photo(list3, panel3, startdownload, stopresume, label7, logtext, list4, wretch_original_item);
 		}
 
 	private void add_control(Control control, string text, int x, int y, int width)

@@ -51,7 +51,7 @@ public class download_tests
 	public void download_follows_the_rule_of_each_site()
 		{
 		main_form form = window.open("wretch", "");
-		form.item18.PerformClick();
+		form.wretch_original_item.PerformClick();
 		Directory.CreateDirectory(Path.Combine(form.save_to.Text, "Here"));
 		File.WriteAllText(Path.Combine(form.save_to.Text, "Here/old.jpg"), "mine");
 		queue(form, "Gone", "gone.jpg", "http://img3.dcview.com/album/ben/1/gone.jpg");
@@ -91,7 +91,7 @@ public class download_tests
 	public void failed_photos_go_to_the_error_list_and_a_failed_write_stops_the_download()
 		{
 		main_form form = window.open("wretch", "");
-		form.item18.PerformClick();
+		form.wretch_original_item.PerformClick();
 		foreach(string folder in new string[] {"Beach/1.jpg", "Spring/3.jpg", "Home/101.jpg"})
 			Directory.CreateDirectory(Path.Combine(form.save_to.Text, folder));
 		string[] failed = {
