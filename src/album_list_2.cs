@@ -429,27 +429,27 @@ namespace Fotonetgrab
             }//-----
 
 			//-----
-            HttpWebRequest httpWebRequest2 = (HttpWebRequest)WebRequest.Create(url);
-            httpWebRequest2.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)";
-			httpWebRequest2.ContentType = "Text/HTML";								
-            httpWebRequest2.Headers.Add("Accept-Language: zh-tw");
+            HttpWebRequest http_web_request = (HttpWebRequest)WebRequest.Create(url);
+            http_web_request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)";
+			http_web_request.ContentType = "Text/HTML";								
+            http_web_request.Headers.Add("Accept-Language: zh-tw");
             //------
             if (url.IndexOf("dcview") != -1)
             {
-                httpWebRequest2.Referer = "http://www.dcview.com.tw/my";
+                http_web_request.Referer = "http://www.dcview.com.tw/my";
             }//-------
 
-            HttpWebResponse httpWebReponse2 = (HttpWebResponse)httpWebRequest2.GetResponse();			
+            HttpWebResponse http_web_response = (HttpWebResponse)http_web_request.GetResponse();			
 			// The response is decoded with the charset chosen for the site in the constructor; the
 			// wrong charset would garble every name parsed later.
-			StreamReader streamResponse = new StreamReader(httpWebReponse2.GetResponseStream(),System.Text.Encoding.GetEncoding(encoding));					   		
-			string html_str=streamResponse.ReadToEnd();			
-			streamResponse.Close();						
+			StreamReader stream_reader = new StreamReader(http_web_response.GetResponseStream(),System.Text.Encoding.GetEncoding(encoding));					   		
+			string html_str=stream_reader.ReadToEnd();			
+			stream_reader.Close();						
             // The parsers all read the page from this box, so each fetch replaces the page the
             // last parse used.
             parentbox1.Text=html_str;			
             //------------
-            parentbox2.Text=httpWebReponse2.Headers["Set-Cookie"]+"\n";
+            parentbox2.Text=http_web_response.Headers["Set-Cookie"]+"\n";
             //-------------
 			string folder=html_path+"\\"+folder_num;			
 			if(!System.IO.Directory.Exists(folder))
@@ -457,10 +457,10 @@ namespace Fotonetgrab
 			// html_counter numbers the saved pages 1, 2, 3… within one folder and is reset to 1 at
 			// the start of each scan.
 			string file_name=folder+"\\"+html_counter+".htm";
-            StreamWriter streamwriter1 = System.IO.File.CreateText(file_name);
-            streamwriter1.Write(html_str);			
-            streamwriter1.Flush();			
-            streamwriter1.Close();
+            StreamWriter html_file = System.IO.File.CreateText(file_name);
+            html_file.Write(html_str);			
+            html_file.Flush();			
+            html_file.Close();
 			//------
 			html_counter++;
 		}//end of get_html_file******************************
