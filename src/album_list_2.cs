@@ -553,16 +553,16 @@ namespace Fotonetgrab
                     temp=temp.Substring(temp.IndexOf("'>")+2,temp.IndexOf("<br>")-temp.IndexOf("'>")-2);//-
 
                 //---
-				Regex illegal_expr = new Regex("\\&\\#\\d{5}\\;");
-                MatchCollection illegal_matches = illegal_expr.Matches(temp);
-				uint ascii;
-				foreach (Match match2 in illegal_matches)
+				Regex code_expr = new Regex("\\&\\#\\d{5}\\;");
+                MatchCollection code_matches = code_expr.Matches(temp);
+				uint code;
+				foreach (Match match2 in code_matches)
 				{
 				    special_char=match2.ToString();
-					ascii=Convert.ToUInt32(special_char.Substring(2,5));
+					code=Convert.ToUInt32(special_char.Substring(2,5));
 					// The code is cast to a single UTF-16 char, so values above 65535 wrap around
 					// instead of giving the intended character.
-					temp=temp.Replace(special_char,""+(char)ascii);
+					temp=temp.Replace(special_char,""+(char)code);
 				}//--
 				temp=correct_special_char(temp,false);
                 // A pixnet name of just "-" comes from the three-dot pager link and is not counted
@@ -839,17 +839,17 @@ namespace Fotonetgrab
 			replace_string=replace_string.Replace("&gt;", "");
 			replace_string=replace_string.Replace("&amp;", "&");//&amp;
 			//-------------
-			Regex illegal_expr = new Regex("\\&\\#\\d*\\;");
-			MatchCollection illegal_matches = illegal_expr.Matches(replace_string);		      
+			Regex code_expr = new Regex("\\&\\#\\d*\\;");
+			MatchCollection code_matches = code_expr.Matches(replace_string);		      
 			string special_char;
-			uint ascii;
-			foreach (Match match in illegal_matches)
+			uint code;
+			foreach (Match match in code_matches)
 			{
 				special_char=match.ToString();
 				// Numeric entities of any length are turned into their character, which is then made
 				// safe in the same way; a value beyond uint range makes Convert throw.
-				ascii=Convert.ToUInt32(special_char.Substring(2,special_char.IndexOf(";")-2));
-				replace_string=replace_string.Replace(special_char,correct_special_char(ascii>0xFFFF && ascii<=0x10FFFF ? char.ConvertFromUtf32((int)ascii) : ""+(char)ascii,is_a_link));
+				code=Convert.ToUInt32(special_char.Substring(2,special_char.IndexOf(";")-2));
+				replace_string=replace_string.Replace(special_char,correct_special_char(code>0xFFFF && code<=0x10FFFF ? char.ConvertFromUtf32((int)code) : ""+(char)code,is_a_link));
 			}//--
 			//-------------
             return replace_string;
