@@ -318,7 +318,7 @@ public class album_list
 		stream_reader.Close();
 		parentbox1.Text = html;
 
-		parentbox2.Text = (string)((http_web_response.Headers)["Set-Cookie"] + "\n");
+		parentbox2.Text = http_web_response.Headers["Set-Cookie"] + "\n";
 
 		//建立暫存目錄
 		string tempdir = html_path + "\\" + folder_num;

@@ -281,7 +281,7 @@ namespace Fotonetgrab
 
 					//獲取並儲存seesion id (cookie value) --> 於標頭的"Set-Cookie"欄位
 
-					newcookie = (string)response.Headers["Set-Cookie"] ;
+					newcookie = response.Headers["Set-Cookie"] ;
 					// Takes the text between the first '=' and the first ';', e.g. "PHPSESSID=abc;
 					// path=/" gives "abc".
 					newcookie = newcookie.Substring(newcookie.IndexOf("=")+1 ,newcookie.IndexOf(";")-newcookie.IndexOf("=")-1 );
@@ -311,7 +311,7 @@ namespace Fotonetgrab
 
 					//獲取並儲存seesion id (cookie value) --> 於標頭的"Set-Cookie"欄位
 
-					newcookie = (string)response.Headers["Set-Cookie"] ;
+					newcookie = response.Headers["Set-Cookie"] ;
 					// [^\s]* stops at whitespace, so each match keeps its trailing ';'. The joined
 					// string can go straight into a raw Cookie header.
 					Regex ra = new Regex(@"FOTOSSID=[^\s]*");
@@ -345,7 +345,7 @@ namespace Fotonetgrab
 					streamreader.Close();
 
 					//獲取並儲存seesion id (cookie value) --> 於標頭的"Set-Cookie"欄位
-					newcookie = (string)response.Headers["Set-Cookie"] ;
+					newcookie = response.Headers["Set-Cookie"] ;
 					newcookie = newcookie.Substring(newcookie.IndexOf("=")+1 ,newcookie.IndexOf(";")-newcookie.IndexOf("=")-1 );
 
 					wretch_cookie_exist = false ;
