@@ -521,9 +521,9 @@ namespace Fotonetgrab
 			string temp1 = "" ;
 			string s ;
 			string type = "" ;
-			string cDown_link = down_link;
+			string untouched_link = down_link;
 
-			// cDown_link keeps the untouched link for the final images1 fallback.
+			// untouched_link is kept for the final images1 fallback.
 			down_link = down_link.Replace(".jpg","");
 			if(down_link.IndexOf("fotop.net") != -1 )
 			{
@@ -601,7 +601,7 @@ namespace Fotonetgrab
 				}//end foreach of mac1
 
 				if(mac1.Count == 0)
-				temp1 = cDown_link.Replace("images.fotop","images1.fotop");
+				temp1 = untouched_link.Replace("images.fotop","images1.fotop");
 
 			}
 
