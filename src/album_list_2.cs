@@ -857,86 +857,86 @@ namespace Fotonetgrab
         //-----------
         private string get_title(bool album_level)
         {
-            string string1 = "";
+            string title = "";
             if (album_level)
             {//album level
-                Regex expr1 = new Regex(album_level_title);
-                MatchCollection matches1 = expr1.Matches(parentbox1.Text);
+                Regex title_expr = new Regex(album_level_title);
+                MatchCollection title_matches = title_expr.Matches(parentbox1.Text);
 
                 // At album level the last match wins, because the loop keeps running; at photo
                 // level the break keeps the first.
-                foreach (Match match1 in matches1)
+                foreach (Match match1 in title_matches)
                 {
-                    string1 = match1.ToString();
+                    title = match1.ToString();
                     if (type_of_album == 1) //wretch
-                        string1 = string1.Substring(string1.IndexOf("相簿 - ") + 5, string1.IndexOf("</title>") - string1.IndexOf("相簿 - ") - 5);//-
+                        title = title.Substring(title.IndexOf("相簿 - ") + 5, title.IndexOf("</title>") - title.IndexOf("相簿 - ") - 5);//-
                     else if (type_of_album == 2) //pchome
-                        string1 = string1.Substring(string1.IndexOf("::") + 2, string1.IndexOf("</title>") - string1.IndexOf("::") - 2);//-
+                        title = title.Substring(title.IndexOf("::") + 2, title.IndexOf("</title>") - title.IndexOf("::") - 2);//-
                     else if (type_of_album == 3) //yahoo
-                        string1 = string1.Substring(string1.IndexOf("';\">") + 4, string1.IndexOf("</a>") - string1.IndexOf("';\">") - 4);//-
+                        title = title.Substring(title.IndexOf("';\">") + 4, title.IndexOf("</a>") - title.IndexOf("';\">") - 4);//-
                     else if (type_of_album == 4) //優網
-                        string1 = string1.Substring(string1.IndexOf(">") + 1, string1.IndexOf("</span>") - string1.IndexOf(">") - 1);//-
+                        title = title.Substring(title.IndexOf(">") + 1, title.IndexOf("</span>") - title.IndexOf(">") - 1);//-
                     else if (type_of_album == 5) //XUITE
-                        string1 = string1.Substring(string1.IndexOf("'") + 1);//-
+                        title = title.Substring(title.IndexOf("'") + 1);//-
                     else if (type_of_album == 6) //pixnet
-                        string1 = string1.Substring(string1.IndexOf("PIXNET 網路相簿") + 13, string1.IndexOf("</title>") - string1.IndexOf("PIXNET 網路相簿") - 13);//-
+                        title = title.Substring(title.IndexOf("PIXNET 網路相簿") + 13, title.IndexOf("</title>") - title.IndexOf("PIXNET 網路相簿") - 13);//-
                     else if (type_of_album == 7) //twbbs
-                        string1 = string1.Substring(string1.LastIndexOf("&gt;") + 4);//-
+                        title = title.Substring(title.LastIndexOf("&gt;") + 4);//-
                     else if (type_of_album == 8) //310mb
-                        string1 = string1.Substring(7, string1.IndexOf("@310mb.com") - 7);//-
+                        title = title.Substring(7, title.IndexOf("@310mb.com") - 7);//-
                     else if (type_of_album == 9) //myemage
-                        string1 = string1.Substring(string1.IndexOf(">") + 1, string1.IndexOf("</span>") - string1.IndexOf(">") - 1);//-
+                        title = title.Substring(title.IndexOf(">") + 1, title.IndexOf("</span>") - title.IndexOf(">") - 1);//-
                     else if (type_of_album == 10) //kgbbs
-                        string1 = string1.Substring(string1.IndexOf(">") + 1, string1.IndexOf("</title>") - string1.IndexOf(">") - 1);//-
+                        title = title.Substring(title.IndexOf(">") + 1, title.IndexOf("</title>") - title.IndexOf(">") - 1);//-
                     else if (type_of_album == 11) //dcview
-                        string1 = string1.Substring(string1.IndexOf("<b>") + 3, string1.IndexOf("</b>") - string1.IndexOf("<b>") - 3);//-
+                        title = title.Substring(title.IndexOf("<b>") + 3, title.IndexOf("</b>") - title.IndexOf("<b>") - 3);//-
                 }//--
             }//end of album level
             else
             {//photo level
-                Regex expr1 = new Regex(photo_level_title);
-                MatchCollection matches1 = expr1.Matches(parentbox1.Text);
+                Regex title_expr = new Regex(photo_level_title);
+                MatchCollection title_matches = title_expr.Matches(parentbox1.Text);
 
-                foreach (Match match1 in matches1)
+                foreach (Match match1 in title_matches)
                 {//
-                    string1 = match1.ToString();
+                    title = match1.ToString();
                     if (type_of_album == 1) //wretch
-                        string1 = string1.Substring(string1.IndexOf("&gt;") + 4, string1.IndexOf("<") - string1.IndexOf("&gt;") - 4);//-
+                        title = title.Substring(title.IndexOf("&gt;") + 4, title.IndexOf("<") - title.IndexOf("&gt;") - 4);//-
                     else if (type_of_album == 2) //pchome
-                        string1 = string1.Substring(string1.IndexOf("::") + 2, string1.IndexOf("</title>") - string1.IndexOf("::") - 2);//-
+                        title = title.Substring(title.IndexOf("::") + 2, title.IndexOf("</title>") - title.IndexOf("::") - 2);//-
                     else if (type_of_album == 3) //yahoo
                     {
-                        string1 = string1.Substring(string1.IndexOf(">") + 1);
-                        string1 = string1.Substring(string1.IndexOf(">") + 1, string1.IndexOf("- 優仕網相簿") - string1.IndexOf(">") - 1);
+                        title = title.Substring(title.IndexOf(">") + 1);
+                        title = title.Substring(title.IndexOf(">") + 1, title.IndexOf("- 優仕網相簿") - title.IndexOf(">") - 1);
                     }
                     else if (type_of_album == 4) // 優網
-                        string1 = string1.Substring(string1.IndexOf("</a>") + 4, string1.IndexOf("</div>") - string1.IndexOf("</a>") - 4);//-
+                        title = title.Substring(title.IndexOf("</a>") + 4, title.IndexOf("</div>") - title.IndexOf("</a>") - 4);//-
                     else if (type_of_album == 5)//XUITE
-                        string1 = string1.Substring(string1.IndexOf(",") + 2);//-
+                        title = title.Substring(title.IndexOf(",") + 2);//-
                     else if (type_of_album == 6) //pixnet
-                        string1 = string1.Substring(string1.IndexOf("PIXNET 網路相簿") + 13, string1.IndexOf("</title>") - string1.IndexOf("PIXNET 網路相簿") - 13);//-
+                        title = title.Substring(title.IndexOf("PIXNET 網路相簿") + 13, title.IndexOf("</title>") - title.IndexOf("PIXNET 網路相簿") - 13);//-
                     else if (type_of_album == 7) //twbbs
-                        string1 = string1.Substring(string1.LastIndexOf("&gt;") + 4,
-                            string1.IndexOf("</div>") - string1.LastIndexOf("&gt;") - 4);//-
+                        title = title.Substring(title.LastIndexOf("&gt;") + 4,
+                            title.IndexOf("</div>") - title.LastIndexOf("&gt;") - 4);//-
                     else if (type_of_album == 8) //310mb
-                        string1 = string1.Substring(string1.IndexOf("Album:")+6,
-                            string1.IndexOf("</title>") - string1.IndexOf("Album:") - 6);//-
+                        title = title.Substring(title.IndexOf("Album:")+6,
+                            title.IndexOf("</title>") - title.IndexOf("Album:") - 6);//-
                     else if (type_of_album == 9) //myemage
-                        string1 = string1.Substring(string1.IndexOf("美麗新視界相簿")+7,
-                            string1.IndexOf("</title>") - string1.IndexOf("美麗新視界相簿") - 7);//-
+                        title = title.Substring(title.IndexOf("美麗新視界相簿")+7,
+                            title.IndexOf("</title>") - title.IndexOf("美麗新視界相簿") - 7);//-
                     else if (type_of_album == 10) //kgbbs
-                        string1 = string1.Substring(string1.IndexOf("&gt;") + 4);//-
+                        title = title.Substring(title.IndexOf("&gt;") + 4);//-
                     else if (type_of_album == 11) //dcview
-                        string1 = string1.Substring(string1.IndexOf("selected>")+9,string1.IndexOf("</option>")-string1.IndexOf("selected>")-9);
+                        title = title.Substring(title.IndexOf("selected>")+9,title.IndexOf("</option>")-title.IndexOf("selected>")-9);
                     break;
                 }//--
             }//end of photo level
 
             // An empty title is replaced so the row never gets an empty folder name.
-            if (string1.Trim().Length == 0)
-                string1 = "no name";
+            if (title.Trim().Length == 0)
+                title = "no name";
 
-            return correct_special_char(string1, false).Trim();
+            return correct_special_char(title, false).Trim();
         }//end of get_title
         //-------------
         private string get_base_account_name(string input_link)
